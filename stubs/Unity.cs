@@ -52,7 +52,7 @@ namespace UnityEngine
         private readonly List<Transform> children = new List<Transform>();
         public Transform parent { get; private set; }
         public void SetParent(Transform next) { parent?.children.Remove(this); parent = next; next?.children.Add(this); }
-        public Transform Find(string path) { Transform at = this; foreach (string step in path.Split('/')) if ((at = at?.children.Find(child => child.name == step)) == null) return null; return at; }
+        public Transform Find(string path) { Transform at = this; foreach (string step in path.Split('/')) if ((at = at.children.Find(child => child.name == step)) == null) return null; return at; }
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
