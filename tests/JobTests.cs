@@ -15,7 +15,7 @@ public sealed class JobTests : System.IDisposable
 {
     private const int Marker = 1380144385;
     private readonly GameObject loader = new GameObject("BepInEx");
-    public JobTests() { GameManager.Instance = new GameManager { loaded = true }; ResourceManager.Instance = new ResourceManager(); OverlayManager.Instance = new OverlayManager(); loader.AddComponent<Plugin>(); }
+    public JobTests() { GameManager.Instance = new GameManager { loaded = true }; ResourceManager.Instance = new ResourceManager(); OverlayManager.Instance = new OverlayManager(); SpellManager.Instance = new SpellManager(); loader.AddComponent<Plugin>(); }
     public void Dispose() { Object.Destroy(loader); }
 
     private static BuildingResourceWorld Farm(int levels = 0, string prefab = "HumanFarmOutside", bool overlay = false) { BuildingResourceWorld site = Program.Place(prefab, ResourceType.Food, overlay); for (int level = 0; level < levels; level++) Camps.State(site).TryBuy(level, 100, true, out _); return site; }
@@ -52,7 +52,7 @@ public sealed class JobTests : System.IDisposable
     public void NoPanelForOtherBuildingsOrDuringSpells()
     {
         Assert.Null(Click(Program.Place("HumanFarmOutside", ResourceType.Wood))); Assert.Null(Click(Farm(0, "HumanBarracks", true)));
-        SpellManager.Instance.casting = true; Assert.Null(Click(Farm())); SpellManager.Instance.casting = false;
+        SpellManager.Instance.casting = true; Assert.Null(Click(Farm()));
     }
 
     [Fact]
