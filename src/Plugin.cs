@@ -144,7 +144,7 @@ namespace ResourceCampUpgrades
 
     internal sealed class UpgradeState
     {
-        internal const int Maximum = 3, MaxCampLevel = 4; private const int QueueMarker = 1380144385; private static readonly int[] Prices = new int[] { 8, 16, 32 }; private bool shipped;
+        internal const int Maximum = 3, MaxCampLevel = 4; private const int QueueMarker = 1380144385; private static readonly int[] Prices = new int[] { 8, 16, 32 };
         internal int Level { get; private set; }
         internal int CampLevel { get { return Level + 1; } }
         /// <summary>
@@ -171,9 +171,8 @@ namespace ResourceCampUpgrades
         internal void Restore(List<int> queue) { Level = queue != null && queue.Count == 2 && queue[0] == QueueMarker && queue[1] > 0 && queue[1] <= Maximum ? queue[1] : 0; }
         internal int Shipment(int nativeAmount, int capacity)
         {
-            // The bonus applies once per state object. The shipped flag is not part of Save, so a
-            // restored site starts unshipped.
-            if (shipped || nativeAmount <= 0) return nativeAmount; shipped = true;
+            // The bonus applies to every shipment.
+            if (nativeAmount <= 0) return nativeAmount;
             // The bonus is the level, capped by the storage space left. For example, native 5,
             // capacity 7 and level 3 give min(3, 2) = 2, so 7 ships. A native amount at or above
             // capacity gets no bonus.

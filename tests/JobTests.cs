@@ -73,9 +73,9 @@ public sealed class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void MarkerShipsLevelBonusOnceCappedBySpace()
+    public void MarkerShipsLevelBonusEachTimeCappedBySpace()
     {
-        BuildingResourceWorld site = Farm(3); Assert.Equal(7, Ship(site, 7, 5)); Assert.Equal(5, Ship(site, 7, 5));
+        BuildingResourceWorld site = Farm(3); Assert.Equal(7, Ship(site, 7, 5)); Assert.Equal(7, Ship(site, 7, 5));
     }
 
     [Theory]
