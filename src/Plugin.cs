@@ -118,8 +118,8 @@ namespace ResourceCampUpgrades
         /// State is keyed to the site object without keeping it alive, and is dropped along with
         /// the site.
         /// </summary>
-        private static readonly ConditionalWeakTable<BuildingResourceWorld, UpgradeState> Levels = new ConditionalWeakTable<BuildingResourceWorld, UpgradeState>();
-        internal static UpgradeState State(BuildingResourceWorld site) { return Levels.GetValue(site, _ => new UpgradeState()); }
+        private static readonly ConditionalWeakTable<BuildingResourceWorld, UpgradeState> States = new ConditionalWeakTable<BuildingResourceWorld, UpgradeState>();
+        internal static UpgradeState State(BuildingResourceWorld site) { return States.GetValue(site, _ => new UpgradeState()); }
         internal static bool IsCamp(BuildingResourceWorld site)
         {
             // Unity appends "(Clone)" to instantiated objects. It is stripped so prefab names
