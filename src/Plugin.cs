@@ -134,8 +134,8 @@ namespace ResourceCampUpgrades
         internal static bool CanUse(BuildingResourceWorld site) { return Plugin.Instance != null && GameManager.Instance != null && GameManager.Instance.IsGameLoaded() && IsCamp(site) && site.isActiveAndEnabled && !site.ShouldRemove(); }
         internal static bool TryPurchase(BuildingResourceWorld site, int quotedLevel)
         {
-            if (!CanUse(site) || ResourceManager.Instance == null) return false; ResourceManager manager = ResourceManager.Instance; int remaining;
-            if (!State(site).TryBuy(quotedLevel, manager.GetCoins(), true, out remaining)) return false; manager.SetCoins(remaining);
+            if (!CanUse(site) || ResourceManager.Instance == null) return false; ResourceManager manager = ResourceManager.Instance;
+            if (!State(site).TryBuy(quotedLevel, manager.GetCoins(), true, out int remaining)) return false; manager.SetCoins(remaining);
             // Coins are already deducted, so a failing notification is logged and the purchase
             // still stands.
             try { manager.ResourceAmountChanged(ResourceType.Gold); } catch (Exception error) { Plugin.Instance?.LogNotificationError(error); }
